@@ -62,6 +62,7 @@ public class MapObject : MonoBehaviour {
 
     //オブジェクトタイプ
     public int objType;
+    public enum OBJECT_TYPE { NAME_OBJ = 0, MOB_OBJ = 1, BLOCKER_OBJ = 2, NO_COLLISION_OBJ = 3, ELEVATOR_OBJ = 4 };
 
     //エリア
     public int delSection;

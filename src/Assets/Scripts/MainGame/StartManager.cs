@@ -63,7 +63,7 @@ public class StartManager : SingletonMonoBehaviour<StartManager> {
         { CoinText.text = "所持コイン\n" + CurrentState.Coin.ToString() + "coin"; }
         if (CurrentState.GameClear && !CurrentState.Review) {
             StartCoroutine(ViewReviewPanelCoroutine());
-            DBManager.Instance.WriteGameState(DBManager.EmGameState.Review, CurrentState.ReviewStatus.Have);
+            DBManager.Instance.WriteGameState((int)ConstUtil.DB.GAME_STATE.REVIEW, 1);
         }
     }
 
@@ -92,7 +92,7 @@ public class StartManager : SingletonMonoBehaviour<StartManager> {
         StartCoroutine(MoveSceneCoroutine());
     }
     IEnumerator MoveSceneCoroutine() {
-        SoundManager.Instance.StopBGM(1.0f);
+        SoundManager.Instance.StopBGM(1.0f, true);
 
         stagingObj.SetTrigger("FadeOut_Black");
         yield return new WaitForSeconds(2.5f);
@@ -247,7 +247,7 @@ public class StartManager : SingletonMonoBehaviour<StartManager> {
             RevStatus = eRevStatus.QReview;
             UpdateReviewPanelText();
         } else if (RevStatus == eRevStatus.QReview) {
-            DBManager.Instance.WriteGameState(DBManager.EmGameState.Money, 50);
+            DBManager.Instance.WriteGameState((int)ConstUtil.DB.GAME_STATE.COIN, 50);
             CoinText.text = "所持コイン\n" + CurrentState.Coin.ToString() + "coin";
             MainUI.GetComponent<Animator>().SetBool("reviewMenu", false);
             yield return new WaitForSeconds(1.0f);
