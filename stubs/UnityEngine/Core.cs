@@ -15,8 +15,6 @@ namespace UnityEngine
 
         public Vector2(float x, float y) { this.x = x; this.y = y; }
 
-        public static Vector2 zero { get { return new Vector2(0, 0); } }
-
         public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0); }
 
         public override string ToString() { return "(" + x + ", " + y + ")"; }
@@ -96,7 +94,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get { return (float)Host.clock; } }
-        public static float deltaTime { get { return Host.Step; } }
     }
 
     public static class Input
@@ -275,7 +272,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress { get; internal set; }
         public bool allowSceneActivation { get; set; } = true;
     }
 

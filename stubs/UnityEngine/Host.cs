@@ -100,7 +100,6 @@ namespace UnityEngine
                 requestedScene = null;
                 LoadScene(name);
                 op.isDone = true;
-                op.progress = 1f;
             }
             FlushDestroy();
             tapDown = false;

@@ -282,8 +282,6 @@ namespace UnityEngine
 
         public Transform parent { get { return _parent; } set { SetParent(value, true); } }
 
-        public int childCount { get { return children.Count; } }
-
         public void SetParent(Transform p) { SetParent(p, true); }
 
         public void SetParent(Transform p, bool worldPositionStays)
@@ -298,8 +296,6 @@ namespace UnityEngine
             }
             if (worldPositionStays) position = world;
         }
-
-        public Transform GetChild(int index) { return children[index]; }
 
         public int GetSiblingIndex() { return _parent == null ? 0 : _parent.children.IndexOf(this); }
 
