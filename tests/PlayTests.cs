@@ -38,20 +38,21 @@ public class PlayTests
     {
         var run = new Run();
         run.Sql(Origin, Event(-109, 109, 0, "0 先生:0:1:0:0.2:0|おはよう。//今日は晴れだ。", "33 話のあと"));
-        run.Play("StartManager.PushStartGame; wait 3; show; " + Next + "; wait 0.1; show; " + Next + "; wait 0.3; show; wait 2; TalkManager.ViewBackLog; show; "
+        run.Play("StartManager.PushStartGame; wait 3; show; " + Next + "; wait 0.1; show; " + Next + "; wait 0.3; show; " + Next + "; wait 0.1; show; TalkManager.ViewBackLog; show; "
             + "TalkManager.CloseBackLog; TalkManager.ViewBackLog; show; TalkManager.CloseBackLog; " + Next + "; show");
         string[] s = Screens(run);
-        string text = "text TextWindowCanvas/normalPanel/Text: ";
+        string text = "text TextWindowCanvas/normalPanel/Text: ", log = "text BackLogCanvas/Viewport/Content/BackLogElement(Clone)/";
         Assert.Matches("^「お(は(よう?)?)?$", Value(s[0], text));
         Assert.Equal("先生", Value(s[0], "text TextWindowCanvas/namePanel/Text: "));
         Assert.Equal("「おはよう。」", Value(s[1], text));
         Assert.Matches("^「今(日(は(晴れ?)?)?)?$", Value(s[2], text));
+        // a touch while the second line streams shows it whole
         Assert.Equal("「今日は晴れだ。」", Value(s[3], text));
-        Assert.Equal("先生", Value(s[3], "text BackLogCanvas/Viewport/Content/BackLogElement(Clone)/CharaText: "));
-        Assert.Equal("「おはよう。」", Value(s[3], "text BackLogCanvas/Viewport/Content/BackLogElement(Clone)/MainText: "));
-        Assert.Single(Regex.Matches(s[4], "BackLogElement\\(Clone\\)/CharaText"));
-        Assert.DoesNotContain("TextWindowCanvas", s[5]);
-        Assert.DoesNotContain("BackLogCanvas", s[5]);
+        // the backlog holds every line shown, once
+        Assert.Equal(new[] { "先生", "「おはよう。」", "先生", "「今日は晴れだ。」" }, s[4].Split('\n').Where(l => l.StartsWith(log)).Select(l => l.Substring(l.IndexOf(": ") + 2)));
+        Assert.Equal(2, Regex.Matches(s[5], "BackLogElement\\(Clone\\)/CharaText").Count);
+        Assert.DoesNotContain("TextWindowCanvas", s[6]);
+        Assert.DoesNotContain("BackLogCanvas", s[6]);
         Assert.Equal("map: 話のあと", run.Shown("map: ").Single());
     }
 
@@ -96,6 +97,15 @@ public class PlayTests
     }
 
     [Fact]
+    public void TouchingATileSetToTenTimesAnObjectsIdAndMoreRunsThatObjectsEvent()
+    {
+        var run = new Run();
+        run.Sql(Origin, Event(-109, 109, 0, "29 3:4:10011"));
+        run.Play("StartManager.PushStartGame; wait 3; tap 3 4; wait 1.5; show");
+        Assert.Equal("「やっと目が覚めたんだね。」", Value(Screens(run)[0], "text TextWindowCanvas/normalPanel/Text: "));
+    }
+
+    [Fact]
     public void EntranceSavesSlot7FadesAndLoadsTheNextMapAtItsTileWithItsOpening()
     {
         var run = new Run().Play(Opening + "; tap 10 5; wait 4; show");
@@ -126,7 +136,10 @@ public class PlayTests
     public void EventScriptRunsEveryTypeHandsOnWaitsForATouchAndProgressesSections()
     {
         var run = new Run();
-        run.Sql(Origin, Event(-109, 109, 0, "15 0:2", "15 3:4", "12 0.2", "3 12", "21 0", "21 1", "5 1", "9 1000:2", "26 1000:1", "10 1001:0:0.5",
+        // 1009 is not on the map: its rows hand on; the volume set stays through the cross-fades
+        run.Sql(Origin, Event(-109, 109, 0, "2 1009:5:3:0.05", "14 1009:5:3:0.05", "18 1009:5:3:0.05", "19 1009:5:3:0.05", "24 1009:0:1:0.05",
+                "25 1009:0:1:0.05", "9 1009:2", "26 1009:1", "10 1009:0:0.5", "27 1009:0", "28 1009:0:0.5:0.2", "15 5:0.5",
+                "15 0:2", "15 3:4", "12 0.2", "12 1", "15 0:3", "12 1.1", "15 0:4", "3 12", "21 0", "21 1", "5 1", "9 1000:2", "26 1000:1", "10 1001:0:0.5",
                 "27 1000:0", "8", "6 5:5:0.2", "7 0.2", "2 1000:5:3:0.05", "18 1000:5:5:0.05", "14 1000:6:5:0.05", "12 0.5", "19 1001:3:1:0.05",
                 "24 1000:0:1:0.05", "12 0.5", "25 1000:3:1:0.05", "12 0.5", "20 5:5", "28 1000:0:0.5:0.2", "29 9:1:150:1", "30 1", "30 10", "31 2",
                 "32 0:四月七日", "16 1:はじまり", "13 1005:8:3:chr_boy:2:少年:3:0:0:0", "11 1001", "23 1000/0:0:5:3:1/2:0:3", "22 0",
@@ -134,9 +147,10 @@ public class PlayTests
             + Event(-109, 109, 1, "4 0:101:3:3:2:-1") + Event(-101, 101, 1, "33 終わりの部屋", "1 2")
             + "INSERT INTO MapObjFlow VALUES (1006, 101, 9, 9, 0, 5, 3, 0, 0, 0, 0, 0), (1007, 101, 9, 2, 0, 4, 3, 0, 0, 0, 99, 1);");
         run.Sql(Game, "INSERT INTO ObjName VALUES (4, 'chr_teacher', '先生'), (5, 'chr_ghost', '幽霊');");
-        run.Play("StartManager.PushStartGame; wait 8; show; tap 1 1; wait 6; show");
+        run.Play("StartManager.PushStartGame; wait 10; show; tap 1 1; wait 6; show");
         string s = Screens(run)[0];
-        Assert.Contains("audio: play BGM2", run.Output);
+        Assert.Contains("audio: play BGM2 volume 0.5", run.Output);
+        Assert.Contains("audio: play BGM4 volume 0.5", run.Output);
         Assert.Contains("audio: se SE4", run.Output);
         Assert.Equal("四月七日", Value(s, "text Canvas/dateText: "));
         Assert.Equal("はじまり", Value(s, "text Canvas/titleCall/titlecallSubTitle: "));

@@ -224,12 +224,12 @@ public class EventManager : SingletonMonoBehaviour<EventManager> {
 			delegate {
 
 				//アニメーション用変数
-				Point2 pos;
+				Point2 pos = new Point2();
 				if(!relative) {
 					pos = new Point2(command2, command3);
 				}else if(int.Parse(valBox[0]) == 1000) {
 					pos = SingletonMonoBehaviour<Player>.Instance.mapObject.RelativePoint(command2, command3);
-				}else{
+				}else if(SingletonMonoBehaviour<MapManager>.Instance.objDic.ContainsKey(int.Parse(valBox[0]))) {
 					pos = SingletonMonoBehaviour<MapManager>.Instance.objDic[int.Parse(valBox[0])].RelativePoint(command2, command3);
 				}
                 //実行されたイベント数をカウント
@@ -282,7 +282,7 @@ public class EventManager : SingletonMonoBehaviour<EventManager> {
 					if(SPmode == 2 || SPmode == 3) SingletonMonoBehaviour<Player>.Instance.mapObject.denyRotate = true;
 					SingletonMonoBehaviour<Player>.Instance.mapObject.MoveOnEvent(pos, callbackMethod, rivers);
 				}else{
-					if(!SingletonMonoBehaviour<MapManager>.Instance.objDic.ContainsKey(int.Parse(valBox[0]))) return; 				
+					if(!SingletonMonoBehaviour<MapManager>.Instance.objDic.ContainsKey(int.Parse(valBox[0]))) { if(SPmode != 1 && SPmode != 3) AdditionalRunEventNode(); return; } 				
 					SingletonMonoBehaviour<MapManager>.Instance.objDic[int.Parse(valBox[0])].moveSpeed = float.Parse(valBox[3]);
 					SingletonMonoBehaviour<MapManager>.Instance.objDic[int.Parse(valBox[0])].canMove = MapObject.eMove.allowMove;
 					if(SPmode == 2 || SPmode == 3) SingletonMonoBehaviour<MapManager>.Instance.objDic[int.Parse(valBox[0])].denyRotate = true;
@@ -1057,7 +1057,7 @@ public class EventManager : SingletonMonoBehaviour<EventManager> {
 					moveY = SingletonMonoBehaviour<MapManager>.Instance.ClcCoordinateY(SingletonMonoBehaviour<Player>.Instance.mapObject.currentGridPosition.x, SingletonMonoBehaviour<Player>.Instance.mapObject.currentGridPosition.y)+1.3f + float.Parse(valBox[2]);
 					moveZ = SingletonMonoBehaviour<Player>.Instance.mapObject.currentGridPosition.GetZ(); 
 				} else {
-					if(!SingletonMonoBehaviour<MapManager>.Instance.objDic.ContainsKey(int.Parse(valBox[0]))) return; 
+					if(!SingletonMonoBehaviour<MapManager>.Instance.objDic.ContainsKey(int.Parse(valBox[0]))) { AdditionalRunEventNode(); return; } 
 					obj = SingletonMonoBehaviour<MapManager>.Instance.objDic[int.Parse(valBox[0])].gameObject;				
 					moveX = SingletonMonoBehaviour<MapManager>.Instance.ClcCoordinateX(SingletonMonoBehaviour<MapManager>.Instance.objDic[int.Parse(valBox[0])].currentGridPosition.x, SingletonMonoBehaviour<MapManager>.Instance.objDic[int.Parse(valBox[0])].currentGridPosition.y) + float.Parse(valBox[1]);
 					moveY = SingletonMonoBehaviour<MapManager>.Instance.ClcCoordinateY(SingletonMonoBehaviour<MapManager>.Instance.objDic[int.Parse(valBox[0])].currentGridPosition.x, SingletonMonoBehaviour<MapManager>.Instance.objDic[int.Parse(valBox[0])].currentGridPosition.y)+1.3f + float.Parse(valBox[2]);
@@ -1149,7 +1149,7 @@ public class EventManager : SingletonMonoBehaviour<EventManager> {
 						SingletonMonoBehaviour<Player>.Instance.mapObject.RelatedRotationObj(int.Parse(valBox[1]));
 					}
 				}else{
-					if(!SingletonMonoBehaviour<MapManager>.Instance.objDic.ContainsKey(int.Parse(valBox[0]))) return; 
+					if(!SingletonMonoBehaviour<MapManager>.Instance.objDic.ContainsKey(int.Parse(valBox[0]))) { AdditionalRunEventNode(); return; } 
 					if(!relative) {
 						SingletonMonoBehaviour<MapManager>.Instance.objDic[int.Parse(valBox[0])].RotationObj2(int.Parse(valBox[1]));
 					}else{
@@ -1182,7 +1182,7 @@ public class EventManager : SingletonMonoBehaviour<EventManager> {
 				if(int.Parse(valBox[0]) == 1000) {				
 					StartCoroutine(SingletonMonoBehaviour<Player>.Instance.mapObject.BalloonAnimation(int.Parse(valBox[1]), float.Parse(valBox[2])));
 				}else {
-					if(!SingletonMonoBehaviour<MapManager>.Instance.objDic.ContainsKey(int.Parse(valBox[0]))) return; 				
+					if(!SingletonMonoBehaviour<MapManager>.Instance.objDic.ContainsKey(int.Parse(valBox[0]))) { AdditionalRunEventNode(); return; } 				
 					StartCoroutine(SingletonMonoBehaviour<MapManager>.Instance.objDic[int.Parse(valBox[0])].BalloonAnimation(int.Parse(valBox[1]), float.Parse(valBox[2])));
 				}
 				AdditionalRunEventNode();
@@ -1480,7 +1480,7 @@ public class EventManager : SingletonMonoBehaviour<EventManager> {
 				if(int.Parse(valBox[0]) == 1000) {				
 					SingletonMonoBehaviour<Player>.Instance.mapObject.motionAnimation(int.Parse(valBox[1]));
 				}else {
-					if(!SingletonMonoBehaviour<MapManager>.Instance.objDic.ContainsKey(int.Parse(valBox[0]))) return; 				
+					if(!SingletonMonoBehaviour<MapManager>.Instance.objDic.ContainsKey(int.Parse(valBox[0]))) { AdditionalRunEventNode(); return; } 				
 					SingletonMonoBehaviour<MapManager>.Instance.objDic[int.Parse(valBox[0])].motionAnimation(int.Parse(valBox[1]));
 				}
 				AdditionalRunEventNode();

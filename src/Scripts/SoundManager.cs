@@ -200,7 +200,7 @@ public class SoundManager : SingletonMonoBehaviour<SoundManager>
     {
 
         channel2.Stop();
-        channel2.volume = 1f;
+        channel2.volume = gameVolume;
     }
 
 

@@ -42,7 +42,7 @@ namespace UnityEngine
         public void Play()
         {
             isPlaying = true;
-            Host.Out.WriteLine("audio: play " + clip?.name);
+            Host.Out.WriteLine("audio: play " + clip?.name + " volume " + volume.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
         public void Stop()

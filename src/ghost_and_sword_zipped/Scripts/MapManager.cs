@@ -197,13 +197,13 @@ public class MapManager : SingletonMonoBehaviour<MapManager>
     /// </summary>
     public void ExecuteLayerEvent(int tileId)
     {
+        if (tileId > 10000)
+        {
+            tileId = tileId / 10;
+        }
         // オブジェクトの場合
         if (objDic.ContainsKey(tileId))
         {
-            if (tileId > 10000)
-            {
-                tileId = tileId / 10;
-            }
             objDic[tileId].PreEvent();
             SingletonMonoBehaviour<EventManager>.Instance.ExecuteNewEventNode(tileId);
             SingletonMonoBehaviour<EventManager>.Instance.SetExitEventCallback(() =>

@@ -259,8 +259,10 @@ public class TalkManager : SingletonMonoBehaviour<TalkManager>
             {
                 BalloonCallBackMethod = () =>
                 {
+                    state = eStatus.Stream;
                     SetNextLine();
                     StartCoroutine(ProgressiveViewSentence());
+                    InsertTextToBackLog(fillText ? string.Empty : currentNamePanel.transform.Find("Text").GetComponent<Text>().text, bracket1 + currentText + bracket2); // 次の行もバックログへ
                 };
             }
             else
