@@ -21,9 +21,9 @@ public class RulesTests
         return loader.GetLayer(0);
     }
 
-    private static List<Point2> Route(Layer2D layer, int sx, int sy, int gx, int gy, int selfId = 1000, bool rivers = false)
+    private static List<Point2> Route(Layer2D layer, int sx, int sy, int gx, int gy, int selfId = 1000, bool reverse = false)
     {
-        return new AStar().StartAStar(layer, new Point2(sx, sy), new Point2(gx, gy), selfId, 0, rivers);
+        return new AStar().StartAStar(layer, new Point2(sx, sy), new Point2(gx, gy), selfId, 0, reverse);
     }
 
     // start first, goal last, one step of x or y each, the tiles between free (0) or the walker's own
@@ -55,7 +55,7 @@ public class RulesTests
         Layer2D layer = Map109();
         layer.Set(5, 5, 1000);
         AssertWalk(layer, Route(layer, 5, 5, 9, 5), 5, 5, 9, 5, 1000, 10);
-        AssertWalk(layer, Route(layer, 5, 5, 9, 5, rivers: true), 5, 5, 9, 5, 1000, 10);
+        AssertWalk(layer, Route(layer, 5, 5, 9, 5, reverse: true), 5, 5, 9, 5, 1000, 10);
 
         // another's tile blocks the near gap, the walker's own does not
         layer.Set(7, 8, 1001);
@@ -71,10 +71,10 @@ public class RulesTests
         layer.Set(3, 3, 1001);
         AssertWalk(layer, Route(layer, 5, 3, 3, 3), 5, 3, 3, 3, 1000, 2);
         AssertWalk(layer, Route(layer, 8, 5, 10, 5), 8, 5, 10, 5, 1000, 2);
-        AssertWalk(layer, Route(layer, 5, 4, 7, 4, rivers: true), 5, 4, 7, 4, 1000, 2);
+        AssertWalk(layer, Route(layer, 5, 4, 7, 4, reverse: true), 5, 4, 7, 4, 1000, 2);
 
         Assert.Empty(Route(layer, 5, 5, 2, 8));
-        Assert.Empty(Route(layer, 5, 5, 2, 8, rivers: true));
+        Assert.Empty(Route(layer, 5, 5, 2, 8, reverse: true));
         layer.Set(7, 1, 1);
         layer.Set(7, 8, 1);
         layer.Set(7, 9, 1);

@@ -158,13 +158,13 @@ public class EventManager : SingletonMonoBehaviour<EventManager> {
 			brackets[1] = string.Empty;
 		}
 		bool notRemove = (int.Parse(commandBox[5]) == 0) ? false : true;
-		bool callSEonNextTocuh = (commandBox.Length >= 7) ? false : true;
+		bool callSEonNextTouch = (commandBox.Length >= 7) ? false : true;
 
 		EventNode node = new EventNode(
 			delegate {
                 //実行されたイベント数をカウント
                 runEventCount++;
-				SingletonMonoBehaviour<TalkManager>.Instance.StartTalk(valBox, commandBox[0], brackets[0], brackets[1], int.Parse(commandBox[2]), int.Parse(commandBox[3]), float.Parse(commandBox[4]), notRemove, callSEonNextTocuh);					
+				SingletonMonoBehaviour<TalkManager>.Instance.StartTalk(valBox, commandBox[0], brackets[0], brackets[1], int.Parse(commandBox[2]), int.Parse(commandBox[3]), float.Parse(commandBox[4]), notRemove, callSEonNextTouch);					
 			}
 		, false);
 		eventDic[tileId][eventOrder] = node;
@@ -211,9 +211,9 @@ public class EventManager : SingletonMonoBehaviour<EventManager> {
 		string[] valBox = trimText.Split(new string[]{ ":" }, StringSplitOptions.None);
 
 		//ジャンプオプション
-		bool rivers = false;
+		bool reverse = false;
 		if(valBox.Length > 4) {
-			rivers = true;
+			reverse = true;
 		}
 
 		//使用数値
@@ -280,13 +280,13 @@ public class EventManager : SingletonMonoBehaviour<EventManager> {
 					SingletonMonoBehaviour<Player>.Instance.mapObject.moveSpeed = float.Parse(valBox[3]);
 					SingletonMonoBehaviour<Player>.Instance.mapObject.canMove = MapObject.eMove.allowMove;
 					if(SPmode == 2 || SPmode == 3) SingletonMonoBehaviour<Player>.Instance.mapObject.denyRotate = true;
-					SingletonMonoBehaviour<Player>.Instance.mapObject.MoveOnEvent(pos, callbackMethod, rivers);
+					SingletonMonoBehaviour<Player>.Instance.mapObject.MoveOnEvent(pos, callbackMethod, reverse);
 				}else{
 					if(!SingletonMonoBehaviour<MapManager>.Instance.objDic.ContainsKey(int.Parse(valBox[0]))) { if(SPmode != 1 && SPmode != 3) AdditionalRunEventNode(); return; } 				
 					SingletonMonoBehaviour<MapManager>.Instance.objDic[int.Parse(valBox[0])].moveSpeed = float.Parse(valBox[3]);
 					SingletonMonoBehaviour<MapManager>.Instance.objDic[int.Parse(valBox[0])].canMove = MapObject.eMove.allowMove;
 					if(SPmode == 2 || SPmode == 3) SingletonMonoBehaviour<MapManager>.Instance.objDic[int.Parse(valBox[0])].denyRotate = true;
-					SingletonMonoBehaviour<MapManager>.Instance.objDic[int.Parse(valBox[0])].MoveOnEvent(pos, callbackMethod, rivers);
+					SingletonMonoBehaviour<MapManager>.Instance.objDic[int.Parse(valBox[0])].MoveOnEvent(pos, callbackMethod, reverse);
 				}
 			}	
 		,false);
@@ -804,9 +804,9 @@ public class EventManager : SingletonMonoBehaviour<EventManager> {
 			float exTitleRatio = CurrentState.screenRatio - 9f;
 			exTitleRatio = (exTitleRatio > 3f) ? 3f : exTitleRatio;
 			float anchorYmin = 0.25f - (exTitleRatio/3f)*0.05f;
-			RectTransform anchorffset = LogoImage_mini.GetComponent<RectTransform> ();
+			RectTransform anchorOffset = LogoImage_mini.GetComponent<RectTransform> ();
 			//とりあえずYを下げる
-			anchorffset.anchorMax = new Vector2 (anchorffset.anchorMax.x, anchorYmin);
+			anchorOffset.anchorMax = new Vector2 (anchorOffset.anchorMax.x, anchorYmin);
 
 			LogoImage_mini.SetBool("view", true);
 			SingletonMonoBehaviour<UtilManager>.Instance.StartTitleCallSaveMethod();
@@ -867,9 +867,9 @@ public class EventManager : SingletonMonoBehaviour<EventManager> {
 				settings.fontSize = (int)(startChapterText.fontSize * CurrentState.fontScale);
 			}
 			float startChapterTextPreferredWidth = textGenerator.GetPreferredWidth(startChapterText.text, settings);
-			float LineWitdh = startChapterTextPreferredWidth / Screen.width + 0.07f;
+			float LineWidth = startChapterTextPreferredWidth / Screen.width + 0.07f;
 			RectTransform LineRect = startChapter.transform.Find("LineImage").GetComponent<RectTransform>();
-			LineRect.anchorMax = new Vector2(LineWitdh, LineRect.anchorMax.y);
+			LineRect.anchorMax = new Vector2(LineWidth, LineRect.anchorMax.y);
 
 			titleCallAnim.SetTrigger("ViewChapter");
 			AdditionalRunEventNode();
@@ -996,7 +996,7 @@ public class EventManager : SingletonMonoBehaviour<EventManager> {
 				CreditPanelIns = null;
 			});
 			
-			StartCoroutine(CreditPanelIns.GetComponent<CreditPanel>().FlowCreditPanelCroutine(() => {
+			StartCoroutine(CreditPanelIns.GetComponent<CreditPanel>().FlowCreditPanelCoroutine(() => {
 				StartCoroutine(IdleForNextTouchEvent(0.0f));
 				CreditPanelIns.GetComponent<Image>().raycastTarget = false;
 			}));
@@ -1249,12 +1249,12 @@ public class EventManager : SingletonMonoBehaviour<EventManager> {
 	/// 1:xマス
 	/// 2:yマス
 	/// 3:プレハブ名
-	/// 4:charaEnder
-	/// 5:bitId
-	/// 6:移動速度
-	/// 7:empireState =攻撃可かどうか
-	/// 8:frontPoint
-	/// 9:初期化用の追加値
+	/// 4:objNameId
+	/// 5:キャラ名
+	/// 6:向き
+	/// 7:aiType =行動パターン
+	/// 8:moveX
+	/// 9:moveY
 	/// </summary>
 	/// <param name="tileId">タイルID</param>
 	/// <param name="eventOrder">順番</param>
@@ -1270,13 +1270,13 @@ public class EventManager : SingletonMonoBehaviour<EventManager> {
 				int IdNum = int.Parse(valBox[0]);
 				int posX  = int.Parse(valBox[1]);
 				int posY  = int.Parse(valBox[2]);				
-				string prehab  = valBox[3];
-				int charaEnder = int.Parse(valBox[4]);
-				string bitId = valBox[5];
-				int moveSpeed = int.Parse(valBox[6]);
-				int empireState = int.Parse(valBox[7]);
-				int frontPoint = int.Parse(valBox[8]);
-				int objOption = int.Parse(valBox[9]);
+				string prefab  = valBox[3];
+				int objNameId = int.Parse(valBox[4]);
+				string chrName = valBox[5];
+				int rotate = int.Parse(valBox[6]);
+				int aiType = int.Parse(valBox[7]);
+				int moveX = int.Parse(valBox[8]);
+				int moveY = int.Parse(valBox[9]);
 
 				//レイヤークラスにIdを書き込み
 				SingletonMonoBehaviour<MapManager>.Instance.layer.Set(posX, posY, IdNum);
@@ -1289,20 +1289,20 @@ public class EventManager : SingletonMonoBehaviour<EventManager> {
 				//マスオブジェクト生成
 				GameObject ins;
 				GameObject pre;
-				int imageId = 1;
+				int objType = (int)MapObject.OBJECT_TYPE.MOB_OBJ;
 				if(valBox.Length >= 11) {
-					imageId = 3;
-					pre = Resources.Load("Pregabs_bed/" + prehab) as GameObject; 
+					objType = (int)MapObject.OBJECT_TYPE.NO_COLLISION_OBJ;
+					pre = Resources.Load("Pregabs_bed/" + prefab) as GameObject; 
 					ins = GameObject.Instantiate(pre, Vector3.zero, Quaternion.identity) as GameObject;
 				}else {
-					pre = Resources.Load("Prefabs/" + prehab) as GameObject;
+					pre = Resources.Load("Prefabs/" + prefab) as GameObject;
 					ins = GameObject.Instantiate(pre, insVector, Quaternion.identity) as GameObject;
 				}
 
-				if(prehab == "nonChr" || valBox.Length >= 11) {
-					ins.GetComponent<MapObject>().InitializeObj(IdNum, new Point2(posX, posY), false, bitId, imageId, charaEnder, 0, moveSpeed, empireState, frontPoint, objOption);
+				if(prefab == "nonChr" || valBox.Length >= 11) {
+					ins.GetComponent<MapObject>().InitializeObj(IdNum, new Point2(posX, posY), false, chrName, objType, objNameId, 0, rotate, aiType, moveX, moveY);
 				}else{
-					ins.GetComponent<MapObject>().InitializeObj(IdNum, new Point2(posX, posY), true, bitId, 0, charaEnder, 0, moveSpeed, empireState, frontPoint, objOption);
+					ins.GetComponent<MapObject>().InitializeObj(IdNum, new Point2(posX, posY), true, chrName, (int)MapObject.OBJECT_TYPE.NAME_OBJ, objNameId, 0, rotate, aiType, moveX, moveY);
 				}
 
 				//すでにぶつかられているキャラ(1005)だったら、名簿を消して新規登録
@@ -1853,8 +1853,8 @@ public class EventManager : SingletonMonoBehaviour<EventManager> {
 		while(unit.loopFlag) {
 			yield return null;
 			if(unit._closeFlag) {
-				unit.HandleOnAdClosedForMainThrea();
-			}else if(!unit._opendFlag && Time.time - limitTime > 3f) {
+				unit.HandleOnAdClosedForMainThread();
+			}else if(!unit._openedFlag && Time.time - limitTime > 3f) {
 				unit.HandleOnAdOpenedForMainThread();					
 			}
 		}

@@ -9,7 +9,7 @@ public class ViewInterstitialUnit {
 	//見張りを続けるか
 	public bool loopFlag = true;
 	//広告が開いたか
-	public bool _opendFlag;
+	public bool _openedFlag;
 	//広告が閉じたか
 	public bool _closeFlag;
 
@@ -24,7 +24,7 @@ public class ViewInterstitialUnit {
 	/// <summary>
 	/// 広告が閉じた時
 	/// </summary>
-	public void HandleOnAdClosedForMainThrea () {
+	public void HandleOnAdClosedForMainThread () {
 		EndLoop();
 	}
 

@@ -100,15 +100,15 @@ public class SoundManager : SingletonMonoBehaviour<SoundManager>
 
     }
 
-    public void StartBGM(int NoOfSE, float time = 0, bool withoutPlaying = false)
+    public void StartBGM(int NoOfBGM, float time = 0, bool withoutPlaying = false)
     {
         if (withoutPlaying == false)
         {
-            DataManager.LoadData.LastMusic = NoOfSE;
+            DataManager.LoadData.LastMusic = NoOfBGM;
         }
         if (playBGM == false)
         {
-            channel1.clip = BGM[NoOfSE];
+            channel1.clip = BGM[NoOfBGM];
             channel1.time = time;
             channel1.Play();
             playBGM = true;
@@ -116,7 +116,7 @@ public class SoundManager : SingletonMonoBehaviour<SoundManager>
         else
         {
             ChangeChannel();
-            channel1.clip = BGM[NoOfSE];
+            channel1.clip = BGM[NoOfBGM];
             channel1.time = time;
             var fadeTime = 1;
             StartCoroutine(CrossBGM(fadeTime));
@@ -218,16 +218,16 @@ public class SoundManager : SingletonMonoBehaviour<SoundManager>
     /// BGMの音量をフェードします。
     /// </summary>
     /// <param name="toVolume"></param>
-    public void FadeVolume(float toVolume, float time, float forVolume = -1)
+    public void FadeVolume(float toVolume, float time, float fromVolume = -1)
     {
-        if (forVolume == -1)
+        if (fromVolume == -1)
         {
-            forVolume = gameVolume;
+            fromVolume = gameVolume;
         }
         gameVolume = toVolume;
         iTween.ValueTo(gameObject,
               iTween.Hash(
-                  "from", forVolume,
+                  "from", fromVolume,
                   "to", toVolume,
                   "time", time,
                   "easeType", "linear",

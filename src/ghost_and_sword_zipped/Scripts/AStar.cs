@@ -19,8 +19,8 @@ public class AStar
     /// <param name="goal">目的地(何が置かれていても経路の終点になる)</param>
     /// <param name="selfId">自分のID(このIDのマスは通れる)</param>
     /// <param name="goalObjId">目的地のID(目的地は値を問わないので特別な扱いはない)</param>
-    /// <param name="rivers">逆探索(目的地から開始地点へ探す)</param>
-    public List<Point2> StartAStar(Layer2D layer, Point2 start, Point2 goal, int selfId, int goalObjId, bool rivers)
+    /// <param name="reverse">逆探索(目的地から開始地点へ探す)</param>
+    public List<Point2> StartAStar(Layer2D layer, Point2 start, Point2 goal, int selfId, int goalObjId, bool reverse)
     {
         var route = new List<Point2>();
         if (!layer.IsInside(start.x, start.y) || !layer.IsInside(goal.x, goal.y))
@@ -29,8 +29,8 @@ public class AStar
         }
 
         // 探索の起点と終点(逆探索なら入れ替える)
-        Point2 from = rivers ? goal : start;
-        Point2 to = rivers ? start : goal;
+        Point2 from = reverse ? goal : start;
+        Point2 to = reverse ? start : goal;
 
         int width = layer.Width;
         int size = width * layer.Height;
@@ -69,7 +69,7 @@ public class AStar
 
             if (current == toIndex)
             {
-                return BuildRoute(parent, current, fromIndex, width, rivers);
+                return BuildRoute(parent, current, fromIndex, width, reverse);
             }
             closed[current] = true;
 
@@ -128,7 +128,7 @@ public class AStar
     /// <summary>
     /// 終点から起点へ親をたどり、開始地点が先頭の経路にする。
     /// </summary>
-    private List<Point2> BuildRoute(int[] parent, int toIndex, int fromIndex, int width, bool rivers)
+    private List<Point2> BuildRoute(int[] parent, int toIndex, int fromIndex, int width, bool reverse)
     {
         var route = new List<Point2>();
         for (int i = toIndex; i != -1; i = parent[i])
@@ -141,7 +141,7 @@ public class AStar
         }
 
         // 通常は目的地から並ぶので反転する。逆探索は開始地点から並んでいる。
-        if (!rivers)
+        if (!reverse)
         {
             route.Reverse();
         }

@@ -231,10 +231,10 @@ public class MapManager : SingletonMonoBehaviour<MapManager>
     /// <returns>The move.</returns>
     /// <param name="sPoint">S point.</param>
     /// <param name="gPoint">G point.</param>
-    public List<Point2> ObjMove(Point2 sPoint, Point2 gPoint, int selfId, int goalObjId, bool rivers)
+    public List<Point2> ObjMove(Point2 sPoint, Point2 gPoint, int selfId, int goalObjId, bool reverse)
     {
         var a = new AStar();
-        return a.StartAStar(layer, sPoint, gPoint, selfId, goalObjId, rivers);
+        return a.StartAStar(layer, sPoint, gPoint, selfId, goalObjId, reverse);
     }
 
     public void LoadMapData()

@@ -179,12 +179,12 @@ public class MapObject : MonoBehaviour {
     }
 
     //他のゲームオブジェクトの上で移動完了を通知するコールバック付き移動処理
-    public void MoveOnEvent(Point2 GoalPoint , Action<bool> originMoveCallBack , bool rivers)
+    public void MoveOnEvent(Point2 GoalPoint , Action<bool> originMoveCallBack , bool reverse)
     {
         //コールバック代入
         moveCallBack = originMoveCallBack;
 
-        MoveUsingAStar(GoalPoint, 0, rivers);
+        MoveUsingAStar(GoalPoint, 0, reverse);
     }
 
     public void InsertmoveCallBackToNull()
@@ -195,9 +195,9 @@ public class MapObject : MonoBehaviour {
     //連続移動用の関数
     public IEnumerator MoveOnEvent2(List<string> listCommand)
     {
-        string commnad = listCommand[0];
+        string command = listCommand[0];
         listCommand.RemoveAt(0);
-        string val = commnad.Trim();
+        string val = command.Trim();
         string[] valBox = val.Split(new string[] { ":" }, System.StringSplitOptions.None);
 
         //コールバック代入
@@ -228,21 +228,21 @@ public class MapObject : MonoBehaviour {
             // この下にwaitForSecond 追加
             yield return new WaitForSeconds(float.Parse(valBox[1]));
 
-            bool rivers = false;
+            bool reverse = false;
 
             //回転オフにする
             denyRotate = false;
 
             if(valBox.Length > 4)
             {
-                rivers = true;
+                reverse = true;
             }
 
             if(valBox.Length > 5)
             {
                 if(valBox[4] == "1")
                 {
-                    rivers = false;
+                    reverse = false;
                 }
 
                 //スピードアップ
@@ -255,7 +255,7 @@ public class MapObject : MonoBehaviour {
                 denyRotate = true;
             }
 
-            MoveUsingAStar(new Point2(int.Parse(valBox[2]), int.Parse(valBox[3])), 0, rivers);
+            MoveUsingAStar(new Point2(int.Parse(valBox[2]), int.Parse(valBox[3])), 0, reverse);
         }
         //入ってきたレイヤーから消す
         else if(int.Parse(valBox[0]) == 1 && objId != 1000)
@@ -337,9 +337,9 @@ public class MapObject : MonoBehaviour {
     }
 
     //このゲームオブジェクトを移動させる
-    public void MoveUsingAStar(Point2 gPoint, int originGoalObjId = 0 , bool rivers = false)
+    public void MoveUsingAStar(Point2 gPoint, int originGoalObjId = 0 , bool reverse = false)
     {
-        List<Point2> _MovePointList = MapManager.Instance.ObjMove(currentGridPosition, gPoint, objId, originGoalObjId, rivers);
+        List<Point2> _MovePointList = MapManager.Instance.ObjMove(currentGridPosition, gPoint, objId, originGoalObjId, reverse);
         if (_MovePointList.Count > 0 && canMove == eMove.allowMove)
         {
             PlayerAnim.SetBool("beMove", true);

@@ -27,7 +27,7 @@ public class CreditPanel : MonoBehaviour {
     /// <summary>
     /// クレジットを画面の下から上へ流し、流れきったらonEndを実行する
     /// </summary>
-    public IEnumerator FlowCreditPanelCroutine(Action onEnd) {
+    public IEnumerator FlowCreditPanelCoroutine(Action onEnd) {
         CloseButton.SetActive(false);
 
         float startY = -Screen.height;

@@ -47,7 +47,7 @@ public class StartManager : SingletonMonoBehaviour<StartManager> {
         //font & line size
         NonDestoryManager.Instance.AdjustmentSize();
         NonDestoryManager.Instance.FitFontSizeToScreenSize();
-        FitButtonLineWidhtSize();
+        FitButtonLineWidthSize();
 
         //if clear Game, view to sideStory
         if (CurrentState.GameClear) {
@@ -67,13 +67,13 @@ public class StartManager : SingletonMonoBehaviour<StartManager> {
         }
     }
 
-    private void FitButtonLineWidhtSize() {
+    private void FitButtonLineWidthSize() {
         if (CurrentState.screenRatio > 9.1f) {
-            Debug.Log("FitButtonLineWidhtSize");
-            float fitSizebeYondScreenRatio = CurrentState.screenRatio - 9.0f;
-            fitSizebeYondScreenRatio = fitSizebeYondScreenRatio > 3.0f ? 3.0f : fitSizebeYondScreenRatio;
-            float topButton_AnchorMinX = 0.5f - (fitSizebeYondScreenRatio / 3.0f) * 0.15f;
-            float underLineObj_AnchorMinX = 0.4f - (fitSizebeYondScreenRatio / 3.0f) * 0.12f;
+            Debug.Log("FitButtonLineWidthSize");
+            float fitSizeBeyondScreenRatio = CurrentState.screenRatio - 9.0f;
+            fitSizeBeyondScreenRatio = fitSizeBeyondScreenRatio > 3.0f ? 3.0f : fitSizeBeyondScreenRatio;
+            float topButton_AnchorMinX = 0.5f - (fitSizeBeyondScreenRatio / 3.0f) * 0.15f;
+            float underLineObj_AnchorMinX = 0.4f - (fitSizeBeyondScreenRatio / 3.0f) * 0.12f;
 
             RectTransform topButtonRect = MainUI.transform.Find ("TopButtonObj").GetComponent<RectTransform> ();
             topButtonRect.anchorMin = new Vector2 (topButton_AnchorMinX, topButtonRect.anchorMin.y);

@@ -46,7 +46,7 @@ public class TalkManager : SingletonMonoBehaviour<TalkManager>
     #endregion
 
     public eStatus state = eStatus.Idle;    // メソッド処理ステート
-    private bool callSEonNextTocuh = true;  // 次のボタン入力を受け入れるかどうか
+    private bool callSEonNextTouch = true;  // 次のボタン入力を受け入れるかどうか
 
     #region = BackLog =
     public GameObject BackLogCanvas; // バックログを表示する　バックログの外の画面を暗くするため別Canvasに。
@@ -69,7 +69,7 @@ public class TalkManager : SingletonMonoBehaviour<TalkManager>
         int fontType = 0, // フォントのタイプ、今回は0~3のフォント。
         float talkSpeed = 0.03f, // 文字表示速度
         bool notRemove = false,  // 最終行までいたら消すかどうか
-        bool _callSEonNextTocuh = true   // 最終行になったらSEを呼ぶかどうか
+        bool _callSEonNextTouch = true   // 最終行になったらSEを呼ぶかどうか
     )
     {
         if (originScenarios == null) return;
@@ -147,7 +147,7 @@ public class TalkManager : SingletonMonoBehaviour<TalkManager>
             subtitleText.font = fontCH;
         }
         #endregion
-        callSEonNextTocuh = _callSEonNextTocuh;
+        callSEonNextTouch = _callSEonNextTouch;
         if (panelType != 3)
         {
             currentNamePanel.transform.Find("Text").GetComponent<Text>().text = _nameText;
@@ -174,10 +174,10 @@ public class TalkManager : SingletonMonoBehaviour<TalkManager>
         {
             if (BalloonCallBackMethod != null)
             {
-                if (callSEonNextTocuh)
+                if (callSEonNextTouch)
                 {
                     SoundManager.Instance.ButtonSE(0);
-                    callSEonNextTocuh = false;
+                    callSEonNextTouch = false;
                 }
 
                 BalloonCallBackMethod(); // イベント条件の実行
@@ -352,10 +352,10 @@ public class TalkManager : SingletonMonoBehaviour<TalkManager>
             // なので、今回のようにコードで処理したい時は、、**生成したObjから見て一つ上の親**に操作する属性を変更(Padding Rightなど)し、さらに名他子要素にはレイアウト属性は切る。この2点。
             // 今回は、RectTransformのサイズとかだと画面逆転したときにおかしくなる可能性があり、縦横を参照して数値変換している。
             // 文字長に関係なくレイアウト体が伸びないよう、minWidthを設定する。
-            var VerticalLayoutElement = obj.GetComponent<HorizontalLayoutGroup>();
-            VerticalLayoutElement.padding.top = (int)(Screen.height * 0.02f);
-            VerticalLayoutElement.padding.right = (int)(Screen.width * 0.05f);
-            VerticalLayoutElement.spacing = (int)(Screen.width * 0.03f);
+            var HorizontalLayout = obj.GetComponent<HorizontalLayoutGroup>();
+            HorizontalLayout.padding.top = (int)(Screen.height * 0.02f);
+            HorizontalLayout.padding.right = (int)(Screen.width * 0.05f);
+            HorizontalLayout.spacing = (int)(Screen.width * 0.03f);
 
             obj.transform.Find("CharaText").GetComponent<LayoutElement>().minWidth = (int)(Screen.width * 0.14f);
             obj.transform.Find("MainText").GetComponent<LayoutElement>().minWidth = (int)(Screen.width * 0.78f);
