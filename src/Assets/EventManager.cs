@@ -985,13 +985,13 @@ public class EventManager : SingletonMonoBehaviour<EventManager> {
 		}else if(i == 6) {
 
 
-            SingletonMonoBehaviour<DBManager>.Instance.WriteGameState(0, 1);
+            SingletonMonoBehaviour<DBManager>.Instance.WriteGameState((int)ConstUtil.DB.GAME_STATE.GAME_CLEAR, 1);
 
 			yield return new WaitForSeconds(0.5f);
 
 			GameObject CreditPanelIns = Instantiate(CreditPanelPref, stagingObj.transform.parent.transform, false);
 			CreditPanelIns.GetComponentInChildren <Button>().onClick.AddListener(() => {
-				SingletonMonoBehaviour<SoundManager>.Instance.ButtonSE(1);
+				SingletonMonoBehaviour<SoundManager>.Instance.ButtonSE(AudioEmSeId.SE_SYS_OK);
 				Destroy(CreditPanelIns);
 				CreditPanelIns = null;
 			});

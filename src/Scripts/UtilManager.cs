@@ -218,7 +218,7 @@ public class UtilManager : SingletonMonoBehaviour<UtilManager>
 	private void UpdateSaveSlotText()
 	{
 		// セーブスロットテキスト読み込み
-		for (int i = 0; i < 8; i++)
+		for (int i = 0; i < ConstUtil.SaveSlot.MAX_SLOT; i++)
 		{
 			if (CurrentState.SaveSlotUse[i])
 			{
@@ -249,7 +249,7 @@ public class UtilManager : SingletonMonoBehaviour<UtilManager>
 		}
 
 		//効果音再生
-		SingletonMonoBehaviour<SoundManager>.Instance.ButtonSE(2);
+		SingletonMonoBehaviour<SoundManager>.Instance.ButtonSE(AudioEmSeId.SE_CHANGE_DISP);
 
 		// パネルが開閉
 		StartCoroutine(PushOpenUICoroutine());
@@ -323,7 +323,7 @@ public class UtilManager : SingletonMonoBehaviour<UtilManager>
 		}
 
 		//効果音再生
-		SingletonMonoBehaviour<SoundManager>.Instance.ButtonSE(1);
+		SingletonMonoBehaviour<SoundManager>.Instance.ButtonSE(AudioEmSeId.SE_SYS_OK);
 
 		StartCoroutine(PushOpenSavePanelUICoroutine());
 	}
@@ -371,7 +371,7 @@ public class UtilManager : SingletonMonoBehaviour<UtilManager>
 		}
 
 		//効果音再生
-		SingletonMonoBehaviour<SoundManager>.Instance.ButtonSE(1);
+		SingletonMonoBehaviour<SoundManager>.Instance.ButtonSE(AudioEmSeId.SE_SYS_OK);
 
 		StartCoroutine(PushOpenLoadPanelUICoroutine());
 	}
@@ -417,7 +417,7 @@ public class UtilManager : SingletonMonoBehaviour<UtilManager>
 			SelectFloorPanelStatus = eSelectFloorPanelStatus.RightOpen;
 		}
 
-		if (SingletonMonoBehaviour<EventManager>.Instance.elevatorState == 0)
+		if (SingletonMonoBehaviour<EventManager>.Instance.elevatorState == EventManager.eElevatorStatus._1_4_)
 		{
 			SelectFloorPanel.SetBool("1_4Open", true);
 		}
@@ -448,7 +448,7 @@ public class UtilManager : SingletonMonoBehaviour<UtilManager>
 			return;
 		}
 
-		if (SingletonMonoBehaviour<EventManager>.Instance.elevatorState == 0)
+		if (SingletonMonoBehaviour<EventManager>.Instance.elevatorState == EventManager.eElevatorStatus._1_4_)
 		{
 			SelectFloorPanel.SetBool("1_4Open", false);
 		}
@@ -548,7 +548,7 @@ public class UtilManager : SingletonMonoBehaviour<UtilManager>
 		}
 
 		//効果音再生
-		SingletonMonoBehaviour<SoundManager>.Instance.ButtonSE(1);
+		SingletonMonoBehaviour<SoundManager>.Instance.ButtonSE(AudioEmSeId.SE_SYS_OK);
 
 		// パネルが開閉
 		StartCoroutine(PushCheckUICoroutine(i));
@@ -787,7 +787,7 @@ public class UtilManager : SingletonMonoBehaviour<UtilManager>
 		}
 
 		//効果音再生
-		SingletonMonoBehaviour<SoundManager>.Instance.ButtonSE(1);
+		SingletonMonoBehaviour<SoundManager>.Instance.ButtonSE(AudioEmSeId.SE_SYS_OK);
 
 		if (PushOKButtonCallback == null)
 		{
@@ -907,7 +907,7 @@ public class UtilManager : SingletonMonoBehaviour<UtilManager>
 	public void PushShareGameButton()
 	{
 		//効果音再生
-		SingletonMonoBehaviour<SoundManager>.Instance.ButtonSE(1);
+		SingletonMonoBehaviour<SoundManager>.Instance.ButtonSE(AudioEmSeId.SE_SYS_OK);
 		StartCoroutine(ShareGameCoroutine(1));
 	}
 

@@ -249,7 +249,7 @@ public class MapManager : SingletonMonoBehaviour<MapManager>
             int posX = (int)row["posX"];
             int posY = (int)row["posY"];
             // ネームオブジェクト
-            if ((int)row["objType"] == 0)
+            if ((int)row["objType"] == (int)MapObject.OBJECT_TYPE.NAME_OBJ)
             {
                 layer.Set(posX, posY, objId);
                 float _posx = ClcCoordinateX(posX, posY);
@@ -261,7 +261,7 @@ public class MapManager : SingletonMonoBehaviour<MapManager>
                 objDic.Add(objId, temp.GetComponent<MapObject>());
             }
             // モブオブジェクト
-            else if ((int)row["objType"] == 1)
+            else if ((int)row["objType"] == (int)MapObject.OBJECT_TYPE.MOB_OBJ)
             {
                 layer.Set(posX, posY, objId);
                 float _posx = ClcCoordinateX(posX, posY);
@@ -274,13 +274,13 @@ public class MapManager : SingletonMonoBehaviour<MapManager>
                 objDic.Add(objId, temp.GetComponent<MapObject>());
             }
             // ブロッカーオブジェクト
-            else if ((int)row["objType"] == 2)
+            else if ((int)row["objType"] == (int)MapObject.OBJECT_TYPE.BLOCKER_OBJ)
             {
                 layer.Set(posX, posY, 1);
             }
 
             // あたり判定が伴わないオブジェクト
-            else if ((int)row["objType"] == 3)
+            else if ((int)row["objType"] == (int)MapObject.OBJECT_TYPE.NO_COLLISION_OBJ)
             {
                 GameObject obj = Resources.Load("Pregabs_bed/" + ((string)row["fileName"])) as GameObject;
                 GameObject temp = (GameObject)Instantiate(obj, Vector3.zero, Quaternion.identity);

@@ -215,7 +215,7 @@ public class StartManager : SingletonMonoBehaviour<StartManager> {
     }
 
     private void UpdateSaveSlotText() {
-        for(int i = 0; i < 8; i++) { 
+        for(int i = 0; i < ConstUtil.SaveSlot.MAX_SLOT; i++) { 
 			if (CurrentState.SaveSlotUse[i] == true) {
 				SavePanelSlotTitle[i].text = CurrentState.SaveSlotTitle[i];
 				SavePanelSlotDate[i].text = CurrentState.SaveSlotDate[i];
