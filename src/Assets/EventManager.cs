@@ -857,7 +857,7 @@ public class EventManager : SingletonMonoBehaviour<EventManager> {
 		//チャプター開始表記
 		}else if(i == 4) {
 			Text startChapterText = startChapter.GetComponentInChildren<Text>();
-			startChapter.gameObject.SetActive(true);
+			startChapter.SetActive(true);
 
 			startChapterText.text = "Chapter" + DataManager.LoadData.LastGameChapter.ToString();
 			TextGenerationSettings settings = startChapterText.GetGenerationSettings(startChapterText.rectTransform.rect.size);
@@ -875,7 +875,7 @@ public class EventManager : SingletonMonoBehaviour<EventManager> {
 			AdditionalRunEventNode();
 
 			yield return new WaitForSeconds(6);
-			startChapter.gameObject.SetActive(false);
+			startChapter.SetActive(false);
 			yield break;
 		//広告
 		}else if(i == 5 && !DataManager.LoadData.IsInterlude) {
@@ -989,7 +989,7 @@ public class EventManager : SingletonMonoBehaviour<EventManager> {
 
 			yield return new WaitForSeconds(0.5f);
 
-			GameObject CreditPanelIns = Instantiate(CreditPanelPref, stagingObj.transform.parent.transform, false);
+			GameObject CreditPanelIns = Instantiate(CreditPanelPref, stagingObj.transform.parent, false);
 			CreditPanelIns.GetComponentInChildren <Button>().onClick.AddListener(() => {
 				SingletonMonoBehaviour<SoundManager>.Instance.ButtonSE(AudioEmSeId.SE_SYS_OK);
 				Destroy(CreditPanelIns);
@@ -1293,10 +1293,10 @@ public class EventManager : SingletonMonoBehaviour<EventManager> {
 				if(valBox.Length >= 11) {
 					objType = (int)MapObject.OBJECT_TYPE.NO_COLLISION_OBJ;
 					pre = Resources.Load("Pregabs_bed/" + prefab) as GameObject; 
-					ins = GameObject.Instantiate(pre, Vector3.zero, Quaternion.identity) as GameObject;
+					ins = GameObject.Instantiate(pre, Vector3.zero, Quaternion.identity);
 				}else {
 					pre = Resources.Load("Prefabs/" + prefab) as GameObject;
-					ins = GameObject.Instantiate(pre, insVector, Quaternion.identity) as GameObject;
+					ins = GameObject.Instantiate(pre, insVector, Quaternion.identity);
 				}
 
 				if(prefab == "nonChr" || valBox.Length >= 11) {
@@ -1427,8 +1427,8 @@ public class EventManager : SingletonMonoBehaviour<EventManager> {
 		// listCommand
 		List<string> listCommand = new List<string>();
 		// リストに待機の命令を入れていく
-		string trimText2 = mainText.Trim();
-		string[] valBox = trimText2.Split(new string[]{ "/" }, StringSplitOptions.None);
+		string trimText = mainText.Trim();
+		string[] valBox = trimText.Split(new string[]{ "/" }, StringSplitOptions.None);
 		bool set = true;
 
 		foreach(string val in valBox) {

@@ -44,10 +44,6 @@ public class SoundManager : SingletonMonoBehaviour<SoundManager>
 
     public eUsingCom usingCom;
 
-    public SoundManager()
-    {
-    }
-
     public void InitializeSoundManager(int i = 0)
     {
         this.audioSource = GetComponent<AudioSource>();
@@ -64,8 +60,7 @@ public class SoundManager : SingletonMonoBehaviour<SoundManager>
 
     public void ButtonSE(int NoOfSE)
     {
-        var clip = MenuSE[NoOfSE];
-        SEAudioSource.PlayOneShot(clip);
+        SEAudioSource.PlayOneShot(MenuSE[NoOfSE]);
     }
 
     /// <summary>

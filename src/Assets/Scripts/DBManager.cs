@@ -531,7 +531,7 @@ public class DBManager : SingletonMonoBehaviour<DBManager> {
     public void ReadGameState () {
         SqliteDatabase sqlDB = new SqliteDatabase(ConstUtil.Game.DB_NAME);
 
-        string query = string.Format("SELECT * FROM GameState WHERE id <= 3 ORDER BY id ASC;");
+        string query = "SELECT * FROM GameState WHERE id <= 3 ORDER BY id ASC;";
         DataTable table = sqlDB.ExecuteQuery(query);
         CurrentState.GameClear = ((int)table.Rows[(int)ConstUtil.DB.GAME_STATE.GAME_CLEAR]["value1"] == 0) ? false : true;
         CurrentState.Coin = (int)table.Rows[(int)ConstUtil.DB.GAME_STATE.COIN]["value1"];

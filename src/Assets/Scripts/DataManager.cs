@@ -18,8 +18,7 @@ public class DataManager : MonoBehaviour {
 		DontDestroyOnLoad (this);
 
 		if (!PlayerPrefs.HasKey ("SaveData") || InitializeGameData) {
-			SaveData baseData = new SaveData();
-			LoadData = baseData;
+			LoadData = new SaveData();
 		} else {
 			LoadData = GetObject<SaveData>("SaveData");
 		}
@@ -36,7 +35,7 @@ public class DataManager : MonoBehaviour {
 	}
 	
 	void UpdateVersion () {
-		SqliteDatabase sqlDB = new SqliteDatabase (ConstUtil.Game.ORIGIN_DB_NAME, true);
+		new SqliteDatabase (ConstUtil.Game.ORIGIN_DB_NAME, true);
 		
 		LoadData.SaveDataVersion = new SaveData().SaveDataVersion;
 		SaveCurrentData();
@@ -53,8 +52,7 @@ public class DataManager : MonoBehaviour {
 	
 	private static T GetObject<T>(string key) {
 		string jsonString = PlayerPrefs.GetString(key);
-		T obj = JsonUtility.FromJson<T>(jsonString);
-		return obj;
+		return JsonUtility.FromJson<T>(jsonString);
 	}
 }
 

@@ -89,11 +89,11 @@ public class MapManager : SingletonMonoBehaviour<MapManager>
 
                 if (num == 1)
                 {
-                    temp = (GameObject)Instantiate(blackHex, vecposition, Quaternion.identity);
+                    temp = Instantiate(blackHex, vecposition, Quaternion.identity);
                 }
                 else if (num > 100 && num < 999)
                 {
-                    temp = (GameObject)Instantiate(whiteHex, vecposition, Quaternion.identity);
+                    temp = Instantiate(whiteHex, vecposition, Quaternion.identity);
 
 
                 }
@@ -101,12 +101,12 @@ public class MapManager : SingletonMonoBehaviour<MapManager>
                 {
                     if ((x % 2 == 0 && y % 2 == 1) || (x % 2 == 1 && y % 2 == 0))
                     {
-                        temp = (GameObject)Instantiate(blueHex, vecposition, Quaternion.identity);
+                        temp = Instantiate(blueHex, vecposition, Quaternion.identity);
 
                     }
                     else
                     {
-                        temp = (GameObject)Instantiate(yellowHex, vecposition, Quaternion.identity);
+                        temp = Instantiate(yellowHex, vecposition, Quaternion.identity);
 
 
 
@@ -152,13 +152,10 @@ public class MapManager : SingletonMonoBehaviour<MapManager>
 	/// <param name="iy">Y.</param>
 	public GameObject CreateEntranceTile(int ix, int iy)
     {
-        GameObject temp;
         float _posx = ClcCoordinateX(ix, iy);
         float _posY = ClcCoordinateY(ix, iy);
         Vector3 position = new Vector3(_posx, _posY, 1);
-        temp = (GameObject)Instantiate(entranceHex, position, Quaternion.identity);
-
-        return temp;
+        return Instantiate(entranceHex, position, Quaternion.identity);
     }
 
     /// <summary>
@@ -233,8 +230,7 @@ public class MapManager : SingletonMonoBehaviour<MapManager>
     /// <param name="gPoint">G point.</param>
     public List<Point2> ObjMove(Point2 sPoint, Point2 gPoint, int selfId, int goalObjId, bool reverse)
     {
-        var a = new AStar();
-        return a.StartAStar(layer, sPoint, gPoint, selfId, goalObjId, reverse);
+        return new AStar().StartAStar(layer, sPoint, gPoint, selfId, goalObjId, reverse);
     }
 
     public void LoadMapData()
@@ -256,7 +252,7 @@ public class MapManager : SingletonMonoBehaviour<MapManager>
                 float _posY = ClcCoordinateY(posX, posY) + 1.3f;
                 Vector3 position = new Vector3(_posx, _posY, Point2.CalcZ(posX, posY));
                 GameObject obj = Resources.Load("Prefabs/" + ((string)row["fileName"])) as GameObject;
-                GameObject temp = (GameObject)Instantiate(obj, position, Quaternion.identity);
+                GameObject temp = Instantiate(obj, position, Quaternion.identity);
                 temp.GetComponent<MapObject>().InitializeObj(objId, new Point2(posX, posY), true, (string)row["chrName"], (int)row["objType"], (int)row["objNameId"], (int)row["delSection"], (int)row["rotate"], (int)row["aiType"], (int)row["moveX"], (int)row["moveY"]);
                 objDic.Add(objId, temp.GetComponent<MapObject>());
             }
@@ -268,7 +264,7 @@ public class MapManager : SingletonMonoBehaviour<MapManager>
                 float _posY = ClcCoordinateY(posX, posY) + 1.3f;
                 Vector3 position = new Vector3(_posx, _posY, Point2.CalcZ(posX, posY));
                 GameObject obj = Resources.Load("Prefabs/" + ((string)row["fileName"])) as GameObject;
-                GameObject temp = (GameObject)Instantiate(obj, position, Quaternion.identity);
+                GameObject temp = Instantiate(obj, position, Quaternion.identity);
 
                 temp.GetComponent<MapObject>().InitializeObj(objId, new Point2(posX, posY), false, (string)row["chrName"], (int)row["objType"], (int)row["objNameId"], (int)row["delSection"], (int)row["rotate"], -1, -1, -1);
                 objDic.Add(objId, temp.GetComponent<MapObject>());
@@ -283,7 +279,7 @@ public class MapManager : SingletonMonoBehaviour<MapManager>
             else if ((int)row["objType"] == (int)MapObject.OBJECT_TYPE.NO_COLLISION_OBJ)
             {
                 GameObject obj = Resources.Load("Pregabs_bed/" + ((string)row["fileName"])) as GameObject;
-                GameObject temp = (GameObject)Instantiate(obj, Vector3.zero, Quaternion.identity);
+                GameObject temp = Instantiate(obj, Vector3.zero, Quaternion.identity);
                 temp.GetComponent<MapObject>().InitializeObj(objId, new Point2(posX, posY), false, (string)row["chrName"], (int)row["objType"], (int)row["objNameId"], (int)row["delSection"], (int)row["rotate"], -1, -1, -1);
                 objDic.Add(objId, temp.GetComponent<MapObject>());
             }
@@ -328,8 +324,7 @@ public struct Point2
     ///</summary>
     public float GetZ()
     {
-        float Z = -(this.x + this.y) / (100f);
-        return Z;
+        return -(this.x + this.y) / (100f);
     }
 
     /// <summary>
@@ -340,8 +335,7 @@ public struct Point2
     /// <param name="originY">Y座標</param>
     public static float CalcZ(int originX, int originY)
     {
-        float Z = -(originX + originY) / (100f);
-        return Z;
+        return -(originX + originY) / (100f);
     }
 
 }

@@ -3,14 +3,9 @@ using UnityEngine;
 public class NonDestoryManager : SingletonMonoBehaviour<NonDestoryManager>
 {
     public Font fontCH;
-	public NonDestoryManager()
-    {
-        
-    }
-
     public void AdjustmentSize()
     {
-        CurrentState.screenRatio = ((float)Screen.height/ ((float)Screen.width) )* 16f;
+        CurrentState.screenRatio = ((float)Screen.height / Screen.width) * 16f;
     }
 
     public void FitFontSizeToScreenSize()

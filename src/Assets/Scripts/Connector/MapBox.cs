@@ -24,7 +24,7 @@ public class MapBox : SingletonMonoBehaviour<MapBox> {
             return;
         }
 
-        GameObject objectMapImage = Instantiate(mapImagePrefab[i - 101], Vector3.zero, Quaternion.identity) as GameObject;
+        GameObject objectMapImage = Instantiate(mapImagePrefab[i - 101], Vector3.zero, Quaternion.identity);
         objectMapImage.tag = "destroy";
     }
 

@@ -315,8 +315,7 @@ public class MapObject : MonoBehaviour {
         //3D用に変換(見れる)
         float x = MapManager.Instance.ClcCoordinateX(posX, posY);
         float y = MapManager.Instance.ClcCoordinateY(posX, posY) + 1.3f;
-        Vector3 reload = new Vector3(x, y, Point2.CalcZ(posX, posY));
-        transform.localPosition = reload;
+        transform.localPosition = new Vector3(x, y, Point2.CalcZ(posX, posY));
 
         currentGridPosition = new Point2(posX, posY);
     }

@@ -401,15 +401,14 @@ public class StartManager : SingletonMonoBehaviour<StartManager> {
 
     public void PushOpneCreditButton() {
         SoundManager.Instance.ButtonSE(AudioEmSeId.SE_SYS_OK);
-        GameObject CreditPanelIns = Instantiate(CreditPanelPref, MainUI.transform.parent.transform, false).gameObject;
+        GameObject CreditPanelIns = Instantiate(CreditPanelPref, MainUI.transform.parent, false);
         CreditPanelIns.GetComponentInChildren<Button>().onClick.AddListener(() => {
             SoundManager.Instance.ButtonSE(AudioEmSeId.SE_SYS_OK);
             Destroy(CreditPanelIns);
             CreditPanelIns = null;
         });
 
-        CreditPanel CreditPanelInsScript = CreditPanelIns.GetComponent<CreditPanel>();
-        CreditPanelInsScript.NormalViewing();
+        CreditPanelIns.GetComponent<CreditPanel>().NormalViewing();
     }
 
     void OpenMailer() {

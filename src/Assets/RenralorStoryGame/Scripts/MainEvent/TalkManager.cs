@@ -324,8 +324,7 @@ public class TalkManager : SingletonMonoBehaviour<TalkManager>
         BackLogDic.Add(Lastkey + 1, new string[] { chara, text });
         if (BackLogDic.Count > 100) // バックログは 100行まで
         {
-            var RemoveKey = BackLogDic.First().Key;
-            BackLogDic.Remove(RemoveKey);
+            BackLogDic.Remove(BackLogDic.First().Key);
         }
     }
 
